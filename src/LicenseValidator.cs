@@ -37,7 +37,7 @@ public static class LicenseValidator
         string basePart  = normalized.Substring(0, 8);
         string givenCheck = normalized.Substring(8, 8);
         string expected  = ComputeChecksum(basePart);
-        // Ordinal comparison works because Convert.ToHexString yields uppercase hex and Normalize
+        // Ordinal comparison works because BitConverter.ToString yields uppercase hex and Normalize
         // has already uppercased the given half.
         return string.Equals(givenCheck, expected, StringComparison.Ordinal);
     }
@@ -68,7 +68,7 @@ public static class LicenseValidator
         using var sha = SHA256.Create();
         byte[] src = System.Text.Encoding.UTF8.GetBytes(basePart + SECRET_SALT);
         byte[] hash = sha.ComputeHash(src);
-        string hex = Convert.ToHexString(hash);
+        string hex = BitConverter.ToString(hash).Replace("-", "");
         // Only 8 of the 64 hex characters are kept, to match the 8-character check half of the
         // key.
         return hex.Substring(0, 8);

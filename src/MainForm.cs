@@ -51,6 +51,7 @@ public partial class MainForm : Form
         _licenseState = LicenseState.LoadOrInitialize();
         _isSecondaryInstance = DetectSecondaryInstance();
 
+        StartPosition = FormStartPosition.Manual;
         Width = _settings.WindowWidth;
         Height = _settings.WindowHeight;
         Left = _settings.WindowLeft;
