@@ -36,7 +36,7 @@ public sealed class LicenseRegistrationDialog : Form
                 DialogResult = DialogResult.OK;
                 return;
             }
-            MessageBox.Show(this, "ライセンスキーが正しくありません。", "ライセンス登録",
+            MessageBox.Show(this, "ライセンスキーが正しくありません。", "CaldaVio",
                 MessageBoxButtons.OK, MessageBoxIcon.Warning);
         };
 

@@ -47,12 +47,14 @@ public sealed class Ui
         Exception? failure = null;
         var timer = new System.Windows.Forms.Timer { Interval = 40 };
         var started = DateTime.Now;
+        var answered = new HashSet<Form>();
         timer.Tick += (_, _) =>
         {
-            var open = Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible).ToList();
+            var open = Application.OpenForms.Cast<Form>().Where(f => f != form && f.Visible && !answered.Contains(f)).ToList();
             if (_steps.Count > 0 && open.LastOrDefault(f => f.Text == _steps.Peek().title) is { } dlg)
             {
                 var (_, act) = _steps.Dequeue();
+                answered.Add(dlg);
                 if (Message(dlg) is { } text) Messages.Add(text);
                 dlg.BeginInvoke(new Action(() => act(dlg)));
             }
@@ -75,6 +77,24 @@ public sealed class Ui
         if (failure is not null) ExceptionDispatchInfo.Capture(failure).Throw();
         Assert.True(_steps.Count == 0, "dialogs never shown: " + string.Join(", ", _steps.Select(s => s.title)));
         return form;
+    }
+
+    public static void Keys(string keys)
+    {
+        for (var i = 0; i < 60 && Form.ActiveForm is null; i++) Thread.Sleep(50);
+        SendKeys.SendWait(keys);
+        Application.DoEvents();
+    }
+
+    /// <summary>Posts a key press to <paramref name="target"/>: Mono's SendKeys types "r" for {F3}.</summary>
+    public static void Post(Control target, Keys key)
+    {
+        var xplat = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+        var msg = typeof(Form).Assembly.GetType("System.Windows.Forms.Msg");
+        xplat.GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null,
+                new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null)!
+            .Invoke(null, new object[] { target.Handle, Enum.ToObject(msg, 0x0100), (IntPtr)(int)key, IntPtr.Zero });
+        Application.DoEvents();
     }
 
     public static string? Message(Form f) => f.GetType().GetField("msgbox_text", Any)?.GetValue(f) as string;
