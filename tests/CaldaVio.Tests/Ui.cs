@@ -56,7 +56,11 @@ public sealed class Ui
                 var (_, act) = _steps.Dequeue();
                 answered.Add(dlg);
                 if (Message(dlg) is { } text) Messages.Add(text);
-                dlg.BeginInvoke(new Action(() => act(dlg)));
+                dlg.BeginInvoke(new Action(() =>
+                {
+                    try { act(dlg); }
+                    catch (Exception ex) { failure ??= ex; dlg.DialogResult = DialogResult.Cancel; }
+                }));
             }
             else if (DateTime.Now - started > TimeSpan.FromSeconds(30))
             {
@@ -65,12 +69,16 @@ public sealed class Ui
                 form.Close();
             }
         };
-        form.Shown += (_, _) => form.BeginInvoke(new Action(() =>
+        form.Shown += (_, _) =>
         {
-            try { script?.Invoke(form); }
-            catch (Exception ex) { failure ??= ex; }
-            if (!form.IsDisposed) form.Close();
-        }));
+            if (!form.IsHandleCreated) return; // the program has ended (Application.Exit)
+            form.BeginInvoke(new Action(() =>
+            {
+                try { script?.Invoke(form); }
+                catch (Exception ex) { failure ??= ex; }
+                if (!form.IsDisposed) form.Close();
+            }));
+        };
         timer.Start();
         Application.Run(form);
         timer.Dispose();
@@ -157,6 +165,8 @@ public sealed class Ui
 
     public static List<Label> Links(MainForm form, int column) =>
         Cell(form, column).Controls.Cast<Label>().Skip(1).ToList();
+
+    public static List<TextBox> Boxes(Form dialog) => dialog.Controls.OfType<TextBox>().ToList();
 
     public static TextBox SearchBox(MainForm form) => All<TextBox>(form).First();
 
