@@ -7,7 +7,6 @@ internal static class Program
     [STAThread]
     private static void Main()
     {
-        Application.EnableVisualStyles();
         Application.Run(new MainForm());
     }
 }
