@@ -20,11 +20,12 @@ public sealed class LicenseState
     public bool IsRegistered => LicenseKey is not null && LicenseValidator.Validate(LicenseKey);
 
     [JsonIgnore]
-    public bool IsTrialExpired => DateTime.UtcNow >= TrialStartedUtc.AddDays(TrialDays);
+    public bool IsTrialExpired => DateTime.UtcNow >= TrialEndsUtc;
 
     [JsonIgnore]
-    public int TrialDaysRemaining =>
-        Math.Max(0, (int)Math.Ceiling((TrialStartedUtc.AddDays(TrialDays) - DateTime.UtcNow).TotalDays));
+    public int TrialDaysRemaining => Math.Max(0, (int)Math.Ceiling((TrialEndsUtc - DateTime.UtcNow).TotalDays));
+
+    private DateTime TrialEndsUtc => TrialStartedUtc.AddDays(TrialDays);
 
     /// <summary>保存済みの状態を読む。初回起動ならトライアル開始日時を記録する。</summary>
     public static LicenseState LoadOrInitialize()
