@@ -10,7 +10,7 @@ public class CredentialTests
     {
         var ui = new Ui();
         var path = AppSettings.DefaultBoardPath;
-        Ui.WriteBoard(path, Ui.Board(new[] { "Bank" }));
+        AppSettings.SaveBoard(Ui.Board(new[] { "Bank" }), path);
         string[]? shown = null;
         ui.On("リンク編集", d =>
         {
@@ -34,7 +34,7 @@ public class CredentialTests
         var json = File.ReadAllText(path);
         Assert.DoesNotContain("s3cret!", json);
         Assert.DoesNotContain("code-1", json);
-        var item = Ui.ReadBoard(path).Columns[0].Items[0];
+        var item = AppSettings.LoadBoard(path).Columns[0].Items[0];
         Assert.False(string.IsNullOrEmpty(item.EncryptedPassword) || string.IsNullOrEmpty(item.EncryptedNotes));
         Assert.Equal(new[] { "Bank", "https://example.com/Bank", "me", "s3cret!", "usual", "code-1\r\ncode-2", "Authy" }, shown);
     }
@@ -49,7 +49,7 @@ public class CredentialTests
         item.Password = "pw";
         item.Notes = "n1\nn2";
         item.AuthenticatorHint = "Authy";
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, board);
+        AppSettings.SaveBoard(board, AppSettings.DefaultBoardPath);
         ui.Button("Authenticator 確認", "OK");
         ui.Run(f =>
         {
@@ -75,8 +75,8 @@ public class CredentialTests
         board.Columns[0].Items[0].EncryptedPassword = Convert.ToBase64String(new byte[64]);
         board.Columns[0].Items[0].PasswordHint = "usual four";
         var other = Path.Combine(ui.DataDir, "other.kdlink");
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, board);
-        Ui.WriteBoard(other, board);
+        AppSettings.SaveBoard(board, AppSettings.DefaultBoardPath);
+        AppSettings.SaveBoard(board, other);
         ui.Button(warning, "OK").On("CaldaVio リンク集を開く", d => Ui.OpenFile(d, other)).Button(warning, "OK");
         ui.Run(f => Ui.Menu(f, "ファイル", "リンク集を開く").PerformClick());
         Assert.Equal(2, ui.Messages.Count);

@@ -23,7 +23,7 @@ public class DialogTests
             Assert.Equal("1: [未設定]", Ui.Header(f, 0).Text);
             Ui.Menu(f, "編集", "カラム見出しを設定").PerformClick();
         });
-        Assert.Equal(new[] { null, "Home", null }, Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns.Take(3).Select(c => c.Header));
+        Assert.Equal(new[] { null, "Home", null }, AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns.Take(3).Select(c => c.Header));
     }
 
     [Fact]
@@ -36,14 +36,14 @@ public class DialogTests
             Ui.Click(d, "OK");
         };
         var ui = new Ui().Input("リンク追加", "2").On("リンク追加", Fill("Menu")).On("リンク追加", Fill("Ctx"));
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, Ui.Board(new string[0], new[] { "Old" }));
+        AppSettings.SaveBoard(Ui.Board(new string[0], new[] { "Old" }), AppSettings.DefaultBoardPath);
         ui.Run(f =>
         {
             Ui.Menu(f, "編集", "リンク追加").PerformClick();
             Ui.Context(Ui.Cell(f, 1), "このカラムにリンク追加");
             Assert.Equal(new[] { "Old", "Menu", "Ctx" }, Ui.Links(f, 1).Select(l => l.Text));
         });
-        var saved = Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns[1].Items;
+        var saved = AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns[1].Items;
         Assert.Equal(new[] { "Old", "Menu", "Ctx" }, saved.Select(i => i.Label));
         Assert.Equal("https://example.com/Ctx", saved[2].Url);
     }
@@ -60,7 +60,7 @@ public class DialogTests
             Assert.Equal(3, Ui.All<FlowLayoutPanel>(f).Count());
             for (var i = 0; i < 2; i++) Ui.Menu(f, "表示", "カラム幅を設定").PerformClick();
         });
-        var board = Ui.ReadBoard(AppSettings.DefaultBoardPath);
+        var board = AppSettings.LoadBoard(AppSettings.DefaultBoardPath);
         Assert.Equal((3, 300), (board.ColumnCount, board.ColumnWidth));
     }
 

@@ -7,21 +7,21 @@ namespace CaldaVio.Tests;
 public class EditTests
 {
     private static List<string> Saved(int column = 0) =>
-        Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns[column].Items.Select(i => i.Label).ToList();
+        AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns[column].Items.Select(i => i.Label).ToList();
 
     [Fact]
     public void LinkMenuDisablesInsertsMovesAndDeletes()
     {
         var ui = new Ui().Button("リンク削除", "No").Button("リンク削除", "Yes");
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, Ui.Board(new[] { "A", "B", "C" }));
+        AppSettings.SaveBoard(Ui.Board(new[] { "A", "B", "C" }), AppSettings.DefaultBoardPath);
         ui.Run(f =>
         {
             Label Link(int i) => Ui.Links(f, 0)[i];
             Ui.Context(Link(0), "一時無効化");
-            Assert.Equal("-https://example.com/A", Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0].Url);
+            Assert.Equal("-https://example.com/A", AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0].Url);
             Assert.Equal(Cursors.Default, Link(0).Cursor);
             Ui.Context(Link(0), "再有効化");
-            Assert.Equal("https://example.com/A", Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0].Url);
+            Assert.Equal("https://example.com/A", AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0].Url);
             Ui.Context(Link(1), "割り込み挿入");
             Assert.Equal(new[] { "A", "予約", "B", "C" }, Saved());
             Ui.Context(Link(3), "⇈ 先頭へ");
@@ -42,7 +42,7 @@ public class EditTests
     public void EditChangesTheLinkAndCancelKeepsIt()
     {
         var ui = new Ui();
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, Ui.Board(new[] { "Old" }));
+        AppSettings.SaveBoard(Ui.Board(new[] { "Old" }), AppSettings.DefaultBoardPath);
         ui.On("リンク編集", d =>
         {
             Ui.Boxes(d)[0].Text = "New";
@@ -63,7 +63,7 @@ public class EditTests
         ui.Run(f =>
         {
             Ui.Context(Ui.Links(f, 0)[0], "編集");
-            var item = Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0];
+            var item = AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0];
             Assert.Equal(("New", "https://new.example", "#102030", true, true, true),
                 (item.Label, item.Url, item.TextColor, item.Bold, item.Underline, item.ReverseColors));
             Ui.Context(Ui.Links(f, 0)[0], "編集");
@@ -81,19 +81,19 @@ public class EditTests
         var board = Ui.Board(new[] { "Bank" }, new[] { "Next" });
         board.Columns[0].Header = "Money";
         board.Columns[0].Items[0].UserId = "me";
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, board);
+        AppSettings.SaveBoard(board, AppSettings.DefaultBoardPath);
         ui.Run(f =>
         {
             Ui.Context(Ui.Cell(f, 0), "カラム見出し色を変更");
             Assert.Equal(Color.FromArgb(255, 128, 0).ToArgb(), Ui.Header(f, 0).ForeColor.ToArgb());
             Ui.Context(Ui.Cell(f, 0), "全列コピー挿入");
-            Assert.Equal(new[] { "Bank", "Bank", "Next" }, Ui.ReadBoard(AppSettings.DefaultBoardPath).Columns.Take(3).Select(c => c.Items[0].Label));
+            Assert.Equal(new[] { "Bank", "Bank", "Next" }, AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns.Take(3).Select(c => c.Items[0].Label));
             Assert.Equal("2: Money", Ui.Header(f, 1).Text);
             Ui.Context(Ui.Cell(f, 1), "全列削除");
-            Assert.Equal(9, Ui.ReadBoard(AppSettings.DefaultBoardPath).ColumnCount);
+            Assert.Equal(9, AppSettings.LoadBoard(AppSettings.DefaultBoardPath).ColumnCount);
             Ui.Context(Ui.Cell(f, 1), "全列削除");
         });
-        var saved = Ui.ReadBoard(AppSettings.DefaultBoardPath);
+        var saved = AppSettings.LoadBoard(AppSettings.DefaultBoardPath);
         Assert.Equal((8, "Next"), (saved.ColumnCount, saved.Columns[1].Items[0].Label));
         Assert.Equal("#FF8000", saved.Columns[0].HeaderColor);
         Assert.All(ui.Messages, m => Assert.Contains("⚠ このカラムには認証情報が含まれています", m));
@@ -109,7 +109,7 @@ public class EditTests
             Ui.Menu(f, "表示", "カラム間の区切り線を表示").PerformClick();
             Assert.Equal(TableLayoutPanelCellBorderStyle.Single, Ui.All<TableLayoutPanel>(f).Single().CellBorderStyle);
         });
-        var board = Ui.ReadBoard(AppSettings.DefaultBoardPath);
+        var board = AppSettings.LoadBoard(AppSettings.DefaultBoardPath);
         Assert.Equal(("#203040", true), (board.BackgroundColor, board.ShowGridLines));
     }
 

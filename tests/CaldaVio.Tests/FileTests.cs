@@ -9,7 +9,7 @@ public class FileTests
     public void StartShowsTheBoardAndTitle()
     {
         var ui = new Ui();
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, Ui.Board(new[] { "Alpha" }, new[] { "Beta", "Gamma" }));
+        AppSettings.SaveBoard(Ui.Board(new[] { "Alpha" }, new[] { "Beta", "Gamma" }), AppSettings.DefaultBoardPath);
         ui.Run(f =>
         {
             Assert.Equal(8, Ui.All<FlowLayoutPanel>(f).Count());
@@ -37,7 +37,7 @@ public class FileTests
         var other = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".kdlink");
         var copy = Path.ChangeExtension(other, ".copy.kdlink");
         var ui = new Ui();
-        Ui.WriteBoard(other, Ui.Board(new[] { "Other" }));
+        AppSettings.SaveBoard(Ui.Board(new[] { "Other" }), other);
         ui.On("CaldaVio リンク集を開く", d => Ui.OpenFile(d, other))
           .On("名前を付けて保存", d => Ui.OpenFile(d, copy));
         ui.Run(f =>
@@ -48,11 +48,11 @@ public class FileTests
 
             Ui.Menu(f, "ファイル", "リンク集を保存").PerformClick();
             Assert.EndsWith("[保存しました]", f.Text);
-            Assert.Equal(8, Ui.ReadBoard(other).Columns.Count);
+            Assert.Equal(8, AppSettings.LoadBoard(other).Columns.Count);
 
             Ui.Menu(f, "ファイル", "名前を付けて保存").PerformClick();
             Assert.StartsWith(Path.GetFileName(copy), f.Text);
-            Assert.Equal("Other", Ui.ReadBoard(copy).Columns[0].Items.Single().Label);
+            Assert.Equal("Other", AppSettings.LoadBoard(copy).Columns[0].Items.Single().Label);
         });
     }
 
@@ -62,8 +62,8 @@ public class FileTests
         var ui = new Ui();
         var a = Path.Combine(ui.DataDir, "a.kdlink");
         var b = Path.Combine(ui.DataDir, "b.kdlink");
-        Ui.WriteBoard(a, Ui.Board(new[] { "InA" }));
-        Ui.WriteBoard(b, Ui.Board());
+        AppSettings.SaveBoard(Ui.Board(new[] { "InA" }), a);
+        AppSettings.SaveBoard(Ui.Board(), b);
         ui.On("CaldaVio リンク集を開く", d => Ui.OpenFile(d, a))
           .On("CaldaVio リンク集を開く", d => Ui.OpenFile(d, b))
           .Button("CaldaVio", "OK");
@@ -98,9 +98,9 @@ public class FileTests
     public void PanelsCycleThroughTheFolderByName()
     {
         var ui = new Ui();
-        Ui.WriteBoard(Path.Combine(ui.DataDir, "a.kdlink"), Ui.Board());
-        Ui.WriteBoard(Path.Combine(ui.DataDir, "b.kdlink"), Ui.Board());
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, Ui.Board());
+        AppSettings.SaveBoard(Ui.Board(), Path.Combine(ui.DataDir, "a.kdlink"));
+        AppSettings.SaveBoard(Ui.Board(), Path.Combine(ui.DataDir, "b.kdlink"));
+        AppSettings.SaveBoard(Ui.Board(), AppSettings.DefaultBoardPath);
         ui.Run(f =>
         {
             Ui.Menu(f, "ファイル", "次のパネル").PerformClick();
@@ -119,11 +119,11 @@ public class FileTests
     {
         var ui = new Ui();
         var path = AppSettings.DefaultBoardPath;
-        Ui.WriteBoard(path, Ui.Board(new[] { "Mine" }));
+        AppSettings.SaveBoard(Ui.Board(new[] { "Mine" }), path);
         ui.Button("ファイル変更検出", "No").Button("ファイル変更検出", "Yes");
         ui.Run(f =>
         {
-            Ui.WriteBoard(path, Ui.Board(new[] { "Theirs" }));
+            AppSettings.SaveBoard(Ui.Board(new[] { "Theirs" }), path);
             File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddMinutes(1));
             var theirs = File.ReadAllText(path);
 
@@ -132,7 +132,7 @@ public class FileTests
             Assert.Equal(theirs, File.ReadAllText(path));
 
             Ui.Menu(f, "ファイル", "リンク集を保存").PerformClick();
-            Assert.Equal("Mine", Ui.ReadBoard(path).Columns[0].Items.Single().Label);
+            Assert.Equal("Mine", AppSettings.LoadBoard(path).Columns[0].Items.Single().Label);
         });
     }
 
@@ -141,7 +141,7 @@ public class FileTests
     {
         var ui = new Ui();
         var other = Path.Combine(ui.DataDir, "other.kdlink");
-        Ui.WriteBoard(other, Ui.Board());
+        AppSettings.SaveBoard(Ui.Board(), other);
         ui.On("CaldaVio リンク集を開く", d => Ui.OpenFile(d, other));
         ui.Run(f =>
         {
@@ -169,7 +169,7 @@ public class FileTests
         var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
         Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         Environment.SetEnvironmentVariable("EXPLORER_LOG", log);
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, Ui.Board());
+        AppSettings.SaveBoard(Ui.Board(), AppSettings.DefaultBoardPath);
         ui.Run(f => Ui.Menu(f, "ファイル", "保存先フォルダを開く").PerformClick());
         for (var i = 0; i < 100 && !File.Exists(log); i++) Thread.Sleep(50);
         Assert.Equal($"/select,{AppSettings.DefaultBoardPath}", File.ReadAllText(log).Trim());

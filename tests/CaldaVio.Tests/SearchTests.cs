@@ -12,7 +12,7 @@ public class SearchTests
         var ui = new Ui();
         var board = Ui.Board(new[] { "Alpha", "Beta" }, new[] { "salt" });
         board.Columns[1].Header = "ALgebra";
-        Ui.WriteBoard(AppSettings.DefaultBoardPath, board);
+        AppSettings.SaveBoard(board, AppSettings.DefaultBoardPath);
         ui.Run(f =>
         {
             var box = Ui.SearchBox(f);

@@ -170,10 +170,6 @@ public sealed class Ui
 
     public static TextBox SearchBox(MainForm form) => All<TextBox>(form).First();
 
-    public static void WriteBoard(string path, LinkBoard board) => AppSettings.SaveBoard(board, path);
-
-    public static LinkBoard ReadBoard(string path) => AppSettings.LoadBoard(path);
-
     public static LinkBoard Board(params string[][] columns) => new()
     {
         Columns = columns.Select(c => new LinkColumn
