@@ -9,7 +9,9 @@ public partial class MainForm
 {
     private void RenderBoard()
     {
+        var oldControls = _boardPanel.Controls.Cast<Control>().ToArray();
         _boardPanel.Controls.Clear();
+        foreach (var old in oldControls) DisposeBoardControl(old);
         _boardPanel.BackColor = EffectiveBackgroundColor;
 
         // カラム数を保証
@@ -119,6 +121,15 @@ public partial class MainForm
         _boardPanel.Controls.Add(layout);
     }
 
+    // 再描画で外したパネル・ラベルを、それぞれのフォントとコンテキストメニューごと破棄する
+    private static void DisposeBoardControl(Control control)
+    {
+        foreach (var child in control.Controls.Cast<Control>().ToArray()) DisposeBoardControl(child);
+        control.ContextMenuStrip?.Dispose();
+        if (control is Label) control.Font.Dispose();
+        control.Dispose();
+    }
+
     private Control BuildLinkLabel(LinkItem item, LinkColumn col, int columnIndex, int itemIndex)
     {
         var textColor = !string.IsNullOrEmpty(item.TextColor)
@@ -168,6 +179,7 @@ public partial class MainForm
         {
             lbl.ForeColor = Color.FromArgb(160, 160, 160);
             lbl.Font = new Font("Yu Gothic UI", 9f, FontStyle.Italic);
+            font.Dispose();
             lbl.BackColor = bgColor;
         }
         else
@@ -300,7 +312,7 @@ public partial class MainForm
             var originalTitle = Text;
             Text = originalTitle + "   [" + fieldName + " をコピーしました]";
             var timer = new System.Windows.Forms.Timer { Interval = 1500 };
-            timer.Tick += (_, _) => { Text = originalTitle; timer.Stop(); timer.Dispose(); };
+            timer.Tick += (_, _) => { UpdateTitle(); timer.Stop(); timer.Dispose(); };
             timer.Start();
         }
         catch (Exception ex)

@@ -80,7 +80,7 @@ public partial class MainForm
         var orig = Text;
         Text = orig + "   [保存しました]";
         var timer = new System.Windows.Forms.Timer { Interval = 1500 };
-        timer.Tick += (_, _) => { Text = orig; timer.Stop(); timer.Dispose(); };
+        timer.Tick += (_, _) => { UpdateTitle(); timer.Stop(); timer.Dispose(); };
         timer.Start();
     }
 

@@ -17,7 +17,9 @@ public class EditTests
         ui.Run(f =>
         {
             Label Link(int i) => Ui.Links(f, 0)[i];
-            Ui.Context(Link(0), "一時無効化");
+            var (first, menu) = (Link(0), Link(0).ContextMenuStrip!);
+            Ui.Context(first, "一時無効化");
+            Assert.True(first.IsDisposed && menu.IsDisposed, "a re-render disposes the old labels and menus");
             Assert.Equal("-https://example.com/A", AppSettings.LoadBoard(AppSettings.DefaultBoardPath).Columns[0].Items[0].Url);
             Assert.Equal(Cursors.Default, Link(0).Cursor);
             Ui.Context(Link(0), "再有効化");
