@@ -69,7 +69,7 @@ public static class LinkEditDialog
         // TextColor null instead of fixing the current default into the link. Example: default
         // "#FFFFFF" and no own colour give a white swatch, picked null, and TextColor null on
         // save.
-        Color? picked = string.IsNullOrEmpty(item.TextColor) ? (Color?)null : pickedColor;
+        Color? picked = string.IsNullOrEmpty(item.TextColor) ? null : pickedColor;
         btnColor.Click += (_, _) =>
         {
             // The colour dialog opens on the swatch's current colour, which may be the default,

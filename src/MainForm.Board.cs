@@ -262,9 +262,8 @@ public partial class MainForm
         insertBeforeItem.Click += (_, _) => InsertLinkBefore(col, item);
         contextMenu.Items.Add(insertBeforeItem);
 
-        var idx = itemIndex;
-        var canMoveUp = idx > 0;
-        var canMoveDown = idx >= 0 && idx < col.Items.Count - 1;
+        var canMoveUp = itemIndex > 0;
+        var canMoveDown = itemIndex >= 0 && itemIndex < col.Items.Count - 1;
         var moveMenu = new ToolStripMenuItem("移動");
         var upItem = new ToolStripMenuItem("↑ 上へ") { Enabled = canMoveUp };
         upItem.Click += (_, _) => MoveItemUp(col, item);
@@ -309,8 +308,7 @@ public partial class MainForm
         {
             Clipboard.SetText(text);
             // タイトルでコピー完了を一時表示 (1.5 秒後に通常タイトルへ戻す)
-            var originalTitle = Text;
-            Text = originalTitle + "   [" + fieldName + " をコピーしました]";
+            Text += "   [" + fieldName + " をコピーしました]";
             var timer = new System.Windows.Forms.Timer { Interval = 1500 };
             timer.Tick += (_, _) => { UpdateTitle(); timer.Stop(); timer.Dispose(); };
             timer.Start();

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Encodings.Web;
 using System.Text.Json;
-using System.Text.Json.Serialization;
-using System.Windows.Forms;
 
 namespace CaldaVio;
 
@@ -33,8 +30,8 @@ public partial class MainForm
                     var memItem = memCol is not null && i < memCol.Items.Count ? memCol.Items[i] : null;
                     if (diskItem is null) continue;
                     var isDiff = memItem is null
-                                 || System.Text.Json.JsonSerializer.Serialize(diskItem)
-                                    != System.Text.Json.JsonSerializer.Serialize(memItem);
+                                 || JsonSerializer.Serialize(diskItem)
+                                    != JsonSerializer.Serialize(memItem);
                     if (isDiff)
                     {
                         var hdr = !string.IsNullOrEmpty(diskCol!.Header) ? $"カラム {ci + 1} ({diskCol.Header})" : $"カラム {ci + 1}";

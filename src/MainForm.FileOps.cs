@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using System.Windows.Forms;
 
 namespace CaldaVio;
@@ -77,8 +75,7 @@ public partial class MainForm
     {
         Save();
         // タイトルで保存完了を一時表示 (1.5 秒後に通常タイトルへ戻す)
-        var orig = Text;
-        Text = orig + "   [保存しました]";
+        Text += "   [保存しました]";
         var timer = new System.Windows.Forms.Timer { Interval = 1500 };
         timer.Tick += (_, _) => { UpdateTitle(); timer.Stop(); timer.Dispose(); };
         timer.Start();

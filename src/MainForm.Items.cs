@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using System.Windows.Forms;
 
 namespace CaldaVio;
